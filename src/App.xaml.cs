@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using Zenratec.Hdp.Timeback.Recovery.GUI.ExceptionHandler;
 using Zenratec.Hdp.Timeback.Recovery.GUI.Logger;
 using Zenratec.Hdp.Timeback.Recovery.GUI.Resources.Strings;
 using Zenratec.Hdp.Timeback.Recovery.GUI.Utils;

@@ -5,7 +5,7 @@ public class PowerShell
 	private string[] scriptLines;
 	private ILogger logger;
 
-	public PowerShell(string[] cmdlets)
+	public PowerShell(params string[] cmdlets)
 	{
 		scriptLines = cmdlets;
 		logger = LogManager.GetLogger();

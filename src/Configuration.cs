@@ -1,0 +1,8 @@
+namespace Zenratec.Hdp.Timeback.Recovery.GUI;
+
+/// <summary>
+/// The application's settings; App creates one at start-up.
+/// </summary>
+public class Configuration
+{
+}
