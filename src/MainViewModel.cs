@@ -273,7 +273,8 @@ namespace Zenratec.Hdp.Timeback.Recovery.GUI
                 PhaseText = string.Format(Strings.Installing, Strings.WinADK);
                 // The installer's exit is awaited with the token, so Cancel stops waiting even
                 // though the installer process keeps running.
-                await Process.Start(windowsKitPath).WaitForExitAsync(cts.Token);
+                using var adkInstaller = Process.Start(windowsKitPath);
+                await adkInstaller!.WaitForExitAsync(cts.Token);
             }
 
             // Checked again after install: if the installer was closed or failed, it is treated as
@@ -293,7 +294,8 @@ namespace Zenratec.Hdp.Timeback.Recovery.GUI
 
                 logger.Info("Installing Windows PE...");
                 PhaseText = string.Format(Strings.Installing, Strings.WinPE);
-                await Process.Start(winPePath).WaitForExitAsync(cts.Token);
+                using var peInstaller = Process.Start(winPePath);
+                await peInstaller!.WaitForExitAsync(cts.Token);
             }
 
             if (!adkChecker.GetPeStatus())
@@ -432,6 +434,7 @@ namespace Zenratec.Hdp.Timeback.Recovery.GUI
             else
             {
                 IsMediaSelectionPanelEnabled = true;
+                elapsedTimer.Stop();
             }
         }
 

@@ -20,21 +20,23 @@ public partial class MessageBoxWindow {
     /// Closing the dialog without either button leaves Result at its default.
     /// </summary>
     public static MessageBoxResult Show(MessageBoxStyle style) {
-        // This Icon is the MessageBoxIcon property, which hides Window.Icon.
-        MessageBoxWindow window = new() {
-            Icon = style.Icon
-        };
-        window.TitleTextBlock.Text = style.Title;
-        window.MessageTextBlock.Text = style.Message;
-
-        SetButtonStyle(window.Button1, style.Button1);
-        SetButtonStyle(window.Button2, style.Button2);
-
+        MessageBoxWindow? window = null;
+        // The window is built and shown on the UI thread, whichever thread calls Show.
         WpfUtils.RunOnUIThread(() => {
+            // This Icon is the MessageBoxIcon property, which hides Window.Icon.
+            window = new() {
+                Icon = style.Icon
+            };
+            window.TitleTextBlock.Text = style.Title;
+            window.MessageTextBlock.Text = style.Message;
+
+            SetButtonStyle(window.Button1, style.Button1);
+            SetButtonStyle(window.Button2, style.Button2);
+
             window.ShowDialog();
             window.Activate();
         });
-        return window.Result;
+        return window!.Result;
     }
 
     private static void SetButtonStyle(System.Windows.Controls.Button button, MessageBoxButtonStyle? style) {

@@ -71,6 +71,9 @@ public class AdkDownloader
         }
         catch (OperationCanceledException)
         {
+            // A download cut short leaves no partial file behind, since the caller never gets its
+            // path.
+            File.Delete(outFileName);
             // Cancellation is rethrown separately so callers can tell it from a failed download,
             // which becomes AdkDownloaderException.
             throw new OperationCanceledException(
@@ -81,6 +84,7 @@ public class AdkDownloader
             // The original exception is only logged, since AdkDownloaderException carries no inner
             // exception.
             logger.Error(ex.ToString());
+            File.Delete(outFileName);
             throw new AdkDownloaderException();
         }
     }

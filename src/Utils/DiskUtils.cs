@@ -25,7 +25,8 @@ public static class DiskUtils
                 var usbDrive = new UsbDrive()
                 {
                     DiskIndex = (uint)mo["Index"],
-                    Size = (ulong)mo["Size"],
+                    // A drive with no medium, such as an empty card reader, reports no size.
+                    Size = (ulong?)mo["Size"] ?? 0,
                     Model = (string)mo["Model"]
                 };
                 // The drive is added before its partitions are searched, so a drive with no volume

@@ -32,9 +32,10 @@ public class Executor(string program, string? args = null)
         {
             var output = new StringBuilder();
             // Both streams share one builder, so output and error lines are interleaved in arrival
-            // order rather than grouped.
-            process.OutputDataReceived += (_, e) => output.AppendLine(e.Data);
-            process.ErrorDataReceived += (_, e) => output.AppendLine(e.Data);
+            // order rather than grouped; the two callbacks run on separate threads, so each
+            // append is locked.
+            process.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
+            process.ErrorDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
 
             process.Start();
             // Asynchronous reading must start after Start and before waiting, otherwise a full

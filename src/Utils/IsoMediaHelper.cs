@@ -36,10 +36,19 @@ internal class IsoMediaHelper
 		var outputIso = GetIsoName();
 		// OpenWrite does not truncate, but the target name was checked as nonexistent just before,
 		// so the file starts empty.
-		using (var src = File.OpenRead(tempIso))
-		using (var dst = File.OpenWrite(outputIso))
+		try
 		{
-			await src.CopyToAsync(dst, creationContext.CancelToken);
+			using (var src = File.OpenRead(tempIso))
+			using (var dst = File.OpenWrite(outputIso))
+			{
+				await src.CopyToAsync(dst, creationContext.CancelToken);
+			}
+		}
+		catch
+		{
+			// A copy cut short by a cancel or an error leaves no partial ISO in the save folder.
+			File.Delete(outputIso);
+			throw;
 		}
 		logger.Info($"Saved ISO media to '{outputIso}'.");
 

@@ -213,7 +213,8 @@ class CopyProgramFilesStep(MediaCreationContext context) : MediaCreationStep(con
         await reg.AddAsync(@"ZENRATEC\HDP", "Locale", locale);
         // Example: a build on 5 March 2024 gives "2024/03/05"; the version keeps three parts, such
         // as "1.2.3".
-        await reg.AddAsync(@"ZENRATEC\HDP\BMR", "BuildDate", buildDate.ToString("yyyy/MM/dd"));
+        await reg.AddAsync(@"ZENRATEC\HDP\BMR", "BuildDate",
+            buildDate.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture));
         await reg.AddAsync(@"ZENRATEC\HDP\BMR", "Version", $"{version.Major}.{version.Minor}.{version.Build}");
         await reg.UnloadAsync();
     }

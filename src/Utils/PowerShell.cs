@@ -21,7 +21,9 @@ public class PowerShell
 		// A GUID name keeps concurrent scripts from sharing a file; the finally block removes it
 		// even on failure or cancellation.
 		var scriptFile = Path.Combine(Path.GetTempPath(), $"HDP_{Guid.NewGuid()}.ps1");
-		await File.WriteAllTextAsync(scriptFile, script, cancelToken);
+		// Encoding.UTF8 writes a byte-order mark, without which Windows PowerShell reads the file as
+		// ANSI.
+		await File.WriteAllTextAsync(scriptFile, script, System.Text.Encoding.UTF8, cancelToken);
 
 		try
 		{
