@@ -32,10 +32,11 @@ public class Executor(string program, string? args = null)
         {
             var output = new StringBuilder();
             // Both streams share one builder, so output and error lines are interleaved in arrival
-            // order rather than grouped; the two callbacks run on separate threads, so each
-            // append is locked.
-            process.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
-            process.ErrorDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
+            // order rather than grouped; the two events fire on separate threads, so the one
+            // handler they share locks each append.
+            DataReceivedEventHandler append = (_, e) => { lock (output) output.AppendLine(e.Data); };
+            process.OutputDataReceived += append;
+            process.ErrorDataReceived += append;
 
             process.Start();
             // Asynchronous reading must start after Start and before waiting, otherwise a full
