@@ -1,5 +1,3 @@
-using System.Windows;
-
 namespace Zenratec.Hdp.Timeback.Recovery.GUI.Utils;
 
 public record AppVersion(Version Version, DateTime BuildDate) {

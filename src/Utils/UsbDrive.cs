@@ -1,22 +1,16 @@
-using System.Management;
-using System.Security.Principal;
-using System.Windows;
-using Microsoft.Win32;
-
 namespace Zenratec.Hdp.Timeback.Recovery.GUI.Utils;
 
 public record UsbDrive {
     public required uint DiskIndex { get; init; }
     public required ulong Size { get; init; }
     public required string Model { get; init; }
-    public string? DriveLetter { get; set; } = null;
+    public string? DriveLetter { get; set; }
 
     public override string ToString() {
         // The size is shown only when there is a drive letter.
-        string volumeStr = string.IsNullOrEmpty(DriveLetter)
+        return string.IsNullOrEmpty(DriveLetter)
             ? $"Disk {DiskIndex} ({Model})"
             : $"({DriveLetter}) [{GetDisplayDiskSize()}]";
-        return volumeStr;
     }
 
     /// <summary>
