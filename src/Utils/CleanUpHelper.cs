@@ -19,13 +19,11 @@ internal class CleanUpHelper
 			return;
 		}
 
-		{
-			// /Discard drops all changes to the mounted image; failures are tolerated so cleanup
-			// continues.
-			var dism = new AdkToolExecutor("DISM", $"/Unmount-Image /MountDir:{mountDir} /Discard");
-			dism.EnsureSuccess = false;
-			await dism.ExecuteAsync(cancelToken);
-		}
+		// /Discard drops all changes to the mounted image; failures are tolerated so cleanup
+		// continues.
+		var dism = new AdkToolExecutor("DISM", $"/Unmount-Image /MountDir:{mountDir} /Discard");
+		dism.EnsureSuccess = false;
+		await dism.ExecuteAsync(cancelToken);
 	}
 
 	/// <summary>
@@ -48,10 +46,8 @@ internal class CleanUpHelper
 			}
 		}
 
-		{
-			var dism = new AdkToolExecutor("DISM", "/cleanup-wim");
-			dism.EnsureSuccess = false;
-			await dism.ExecuteAsync(cancelToken);
-		}
+		var dism = new AdkToolExecutor("DISM", "/cleanup-wim");
+		dism.EnsureSuccess = false;
+		await dism.ExecuteAsync(cancelToken);
 	}
 }
