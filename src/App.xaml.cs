@@ -29,7 +29,7 @@ public partial class App : Application
         // Closing windows no longer ends the app, so every exit path must call Shutdown.
         ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
-        DispatcherUnhandledException += new DispatcherUnhandledExceptionEventHandler(HandleUncaughtException);
+        DispatcherUnhandledException += HandleUncaughtException;
         base.OnStartup(e);
     }
 
