@@ -30,12 +30,12 @@ namespace Zenratec.Hdp.Timeback.Recovery.GUI
         [ObservableProperty] bool isNextButtonEnabled;
         [ObservableProperty] bool isCancelButtonEnabled = true;
 
+        ILogger logger = LogManager.GetLogger();
+        ElapsedTimer elapsedTimer = new();
         /// <summary>
         /// Each cancellable run replaces cts, so the token handed to downloaders and the media
         /// creator belongs to that run only.
         /// </summary>
-        ILogger logger = LogManager.GetLogger();
-        ElapsedTimer elapsedTimer = new();
         CancellationTokenSource cts = new();
 
         // Constructor.
