@@ -26,8 +26,8 @@ public class PowerShellScript
 		var shell = @"C:\Windows\System32\WindowsPowerShell\v1.0\powershell.exe";
 		// Arguments are appended unquoted, so callers must quote any value containing spaces.
 		var args = $@"-NoProfile -ExecutionPolicy Bypass -File ""{scriptFile}"" {scriptArgs}";
-		var ex = new Executor(shell, args);
-		var result = await ex.ExecuteAsync(cancelToken);
+		var executor = new Executor(shell, args);
+		var result = await executor.ExecuteAsync(cancelToken);
 		logger.Info($"PowerShell output:\n{result.Output}");
 		return result;
 	}
