@@ -197,11 +197,11 @@ class CopyProgramFilesStep(MediaCreationContext context) : MediaCreationStep(con
         var targetFolder = $@"{context.MountDirectory}\Startup";
         await ExtractArchiveAsync(winpeArchive, targetFolder);
 
-        var file1 = targetFolder + @"\winpeshl.ini";
-        var file2 = context.MountDirectory + @"\Windows\System32\winpeshl.ini";
+        var archivedShellIni = targetFolder + @"\winpeshl.ini";
+        var imageShellIni = context.MountDirectory + @"\Windows\System32\winpeshl.ini";
         // winpeshl.ini from the archive replaces the image's copy, since WinPE reads it from
         // System32 at start-up; the overwrite flag allows an existing file.
-        File.Move(file1, file2, true);
+        File.Move(archivedShellIni, imageShellIni, true);
 
         var appVer = AppUtils.GetAppVersion();
         var (buildDate, version) = (appVer.BuildDate, appVer.Version);
